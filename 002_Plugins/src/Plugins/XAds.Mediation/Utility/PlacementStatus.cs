@@ -1,0 +1,10 @@
+namespace XAds.Mediation
+{
+   public enum PlacementStatus
+    {
+        Idle,
+        Pending,
+        Loaded,
+        Error
+    }
+}
