@@ -102,7 +102,7 @@ namespace XAds.Admob
                     _showOptionsDict.Remove(placementId);
                     if (options.onComplete != null)
                     {
-                        options.onComplete(gotReward ? RewardVideoShowResult.Completed : RewardVideoShowResult.Skiped);
+                        options.onComplete(gotReward ? RewardVideoShowResult.Finished : RewardVideoShowResult.Skipped);
                     }
                 }
                 CreateRewardAd(placementId).LoadAd(CreateAdRequest());
