@@ -9,7 +9,6 @@ using XAds.Mediation;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
-using ShowResult = XAds.Mediation.RewardVideoAdapter.RewardVideoShowResult;
 
 namespace XAds.Tests
 {
