@@ -110,19 +110,25 @@ namespace XAds.Tests
         {
             ActivateAdmob();
             XAdMediation.ActiveRewardVideoAdapter<LaterAdapter>();
+            XAdMediation.ActiveInterstAdapter<LaterInterstAdapter>();
             try
             {
                 var first = XAdMediation.LoadRewardVideoAsync("refused");
                 var second = XAdMediation.LoadRewardVideoAsync("refused");
-                Assert.False(first.IsCompleted || second.IsCompleted);
-                Assert.Single(LaterAdapter.pending);
+                var interst = new[] { XAdMediation.LoadInterstAsync("later"), XAdMediation.LoadInterstAsync("later"), XAdMediation.LoadInterstAsync("later") };
+                Assert.False(first.IsCompleted || second.IsCompleted || interst.Any(load => load.IsCompleted));
+                Assert.Equal(2, LaterAdapter.pending.Count);
                 LaterAdapter.pending[0](null);
+                LaterAdapter.pending[1](null);
                 Assert.Null(await first);
                 Assert.Null(await second);
+                Assert.Equal(2, LaterAdapter.pending.Count);
+                Assert.Equal(new string[3], await Task.WhenAll(interst));
             }
             finally
             {
                 XAdMediation.DeactiveRewardVideoAdapter<LaterAdapter>();
+                XAdMediation.DeactiveInterstAdapter<LaterInterstAdapter>();
             }
         }
 
@@ -156,6 +162,16 @@ namespace XAds.Tests
             protected override void OnInitialize() { }
             protected override void OnRequestLoad(string placementId, UnityAction<string> completeAction) { pending.Add(completeAction); }
             protected override void OnRequestShow(string placementId, RewardVideoShowOption option) { }
+        }
+
+        public class LaterInterstAdapter : InterstAdapter
+        {
+            public override bool IsReady(string placementId) { return false; }
+            protected override void OnInitialize() { }
+            protected override void OnActive() { }
+            protected override void OnDeactive() { }
+            protected override void OnRequestLoad(string placementId, UnityAction<string> onCompleted) { LaterAdapter.pending.Add(onCompleted); }
+            protected override void OnRequestShow(string placementId) { }
         }
     }
 

@@ -337,7 +337,7 @@ namespace XAds.Mediation
             }
             if(_loadingInterstPlacements.ContainsKey(placementId))
             {
-                await _loadingInterstPlacements[placementId];
+                return await _loadingInterstPlacements[placementId];
             }
             var loadSingal = new ManualSingal<string>();
             _loadingInterstPlacements.Add(placementId,loadSingal);
