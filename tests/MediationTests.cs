@@ -95,14 +95,20 @@ namespace XAds.Tests
         }
 
         [Fact]
-        public async Task LoadsReportAnAdUnitIdThatTheSdkRefusesAndAnUnknownPlacement()
+        public async Task LoadsReportAnAdUnitIdThatTheSdkRefusesAndAPlacementWhoseLoadThrowsEachTime()
         {
             ActivateAdmob();
             Assert.Equal("load reward video failed", await XAdMediation.LoadRewardVideoAsync("refused"));
-            Assert.Equal("load interst failed", await XAdMediation.LoadInterstAsync("unknown"));
-            var done = new TaskCompletionSource<string>();
-            XAdMediation.LoadRewardVideo("unknown", done.SetResult);
-            Assert.Contains("placementId = unknown", await done.Task);
+            for(var attempt = 0; attempt < 2; attempt++)
+            {
+                var rewardVideo = XAdMediation.LoadRewardVideoAsync("unknown");
+                var interst = XAdMediation.LoadInterstAsync("unknown");
+                var banner = XAdMediation.LoadBannerAsync("unsupported");
+                Assert.True(rewardVideo.IsCompleted && interst.IsCompleted && banner.IsCompleted);
+                Assert.Equal("load reward video failed", await rewardVideo);
+                Assert.Equal("load interst failed", await interst);
+                Assert.Equal("load banner failed", await banner);
+            }
         }
 
         [Fact]

@@ -151,8 +151,9 @@ namespace XAds.Admob
                 return;
             }
 
+            var ad = Create(placementId);
             _loadingCallbacks.Add(placementId, onCompleted);
-            Create(placementId).LoadAd(CreateAdRequest());
+            ad.LoadAd(CreateAdRequest());
         }
 
         protected override void OnRequestShow(string placementId)

@@ -217,8 +217,9 @@ namespace XAds.Admob
                 return;
             }
 
+            var rewardedAd = CreateRewardAd(placementId);
             _loadingCallbacks.Add(placementId, completeAction);
-            CreateRewardAd(placementId).LoadAd(CreateAdRequest());
+            rewardedAd.LoadAd(CreateAdRequest());
         }
 
         protected override void OnRequestShow(string placementId, RewardVideoShowOption option)

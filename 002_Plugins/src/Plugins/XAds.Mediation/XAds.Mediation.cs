@@ -83,10 +83,18 @@ namespace XAds.Mediation
                 if(adapter.isActive)
                 {
                     ManualSingal<string> singal = new ManualSingal<string>();
-                    adapter.Load(placementId,(err) =>
+                    try
                     {
-                        singal.SetResult(err);
-                    });
+                        adapter.Load(placementId,(err) =>
+                        {
+                            singal.SetResult(err);
+                        });
+                    }
+                    catch(System.Exception e)
+                    {
+                        Debug.LogException(e);
+                        singal.SetResult(e.Message);
+                    }
                     if(string.IsNullOrEmpty(await singal))
                     {
                         _loadingRewardVideoSingals.Remove(placementId);
@@ -202,10 +210,18 @@ namespace XAds.Mediation
                 if(adapter.isActive)
                 {
                     ManualSingal<string> singal = new ManualSingal<string>();
-                    adapter.Load(placementId,(err) =>
+                    try
                     {
-                        singal.SetResult(err);
-                    });
+                        adapter.Load(placementId,(err) =>
+                        {
+                            singal.SetResult(err);
+                        });
+                    }
+                    catch(System.Exception e)
+                    {
+                        Debug.LogException(e);
+                        singal.SetResult(e.Message);
+                    }
                     if(string.IsNullOrEmpty(await singal))
                     {
                         _loadingBannerPlacements.Remove(placementId);
