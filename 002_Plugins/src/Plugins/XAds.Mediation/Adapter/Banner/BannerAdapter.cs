@@ -85,6 +85,7 @@ namespace XAds.Mediation
                 completeAction(string.Format("placement {0} is in load pending,duplicate load.",placementId));
                 return;
             }
+            SetPlacementStatus(placementId,PlacementStatus.Pending);
             OnRequestLoad(placementId,(err) =>
             {
                 if(string.IsNullOrEmpty(err))
