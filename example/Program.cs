@@ -6,7 +6,7 @@ namespace XAds.Example
     using XAds.Mediation;
     using XAds.Utils;
 
-    // The game's part: activates the AdMob adapters and runs each job through XAdMediation.
+    // The game's part: activates the AdMob adapters and uses each part of XAds.
     // Arguments: [rewarded placement] [banner placement] [interstitial placement]
     public class Program
     {
